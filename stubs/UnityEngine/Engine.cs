@@ -123,7 +123,10 @@ namespace UnityEngine
 			Time.timeSinceLevelLoad += Time.deltaTime;
 		}
 
-		internal static IEnumerable<GameObject> Objects { get { return mlObjects.ToArray(); } }
+		/// <summary>
+		/// The live objects of the scene, in the order they were made.
+		/// </summary>
+		public static IEnumerable<GameObject> Objects { get { return mlObjects.ToArray(); } }
 
 		internal static List<MonoBehaviour> Behaviours()
 		{
