@@ -315,10 +315,10 @@ public static class Levels
 		}
 
 		Character residents = Person( "Residents", "Les riverains", CharacterType.Residents, "#job.residents",
-			Mind( "residents", MoodCriterium.Warnings, Influence.Gamma, "-2100000000", Talk( "residents" ) ), -7f, -4.5f, -7f, -4.5f, 2f );
+			Mind( "residents", MoodCriterium.Warnings, Influence.Gamma, "-2100000000", Talk( "residents", "Pas de virages serrés !" ) ), -7f, -4.5f, -7f, -4.5f, 2f );
 		residents.mTantrumCheckPoint = Check( residents.gameObject, "#checkpoint.warnings", MoodCriterium.Warnings, new[] { 2, 1, 1, 0 } );
 
-		Mindset councillorMindset = Mind( "councillor", MoodCriterium.CopyOther, Influence.Gamma, "22222222222", Talk( "councillor" ) );
+		Mindset councillorMindset = Mind( "councillor", MoodCriterium.CopyOther, Influence.Gamma, "22222222222", Talk( "councillor", "Comme les riverains." ) );
 		councillorMindset.mMoodUpdatePriority = MoodUpdatePriority.AfterOthers;
 		Person( "OppositionCouncillor", "Sylvie Roche", CharacterType.OppositionCouncillor, "#job.councillor", councillorMindset, -4f, 4f, -4f, 4f, 2f ).mOtherCharacter = residents;
 	}
@@ -382,9 +382,10 @@ public static class Levels
 		return mindset;
 	}
 
-	static Discussion Talk( string strID )
+	static Discussion Talk( string strID, string strShortVersion = "" )
 	{
 		Discussion discussion = new GameObject( "Discussion " + strID ).AddComponent<Discussion>();
+		discussion.mstrShortVersion = strShortVersion;
 		discussion.mSpaghettiGraph = Text( "Level.graph.txt" );
 		discussion.mstrDiscussionID = strID;
 		Engine.MakePrefab( discussion.gameObject );

@@ -43,7 +43,9 @@ static class Play
 		return Run( "wait 0.1" );
 	}
 
-	public static string Text( string strKey ) { return Localized.Text( strKey ); }
+	public static string Text( string strKey, string strColor = "blue" ) { return Localized.Text( strKey, strColor ); }
+
+	public static string Click( string strKey ) { return Run( "click " + Text( strKey ) ); }
 
 	public static Character Who( string strObject ) { return GameObject.Find( strObject ).GetComponent<Character>(); }
 
