@@ -24,7 +24,6 @@ namespace UnityEngine
 		public static bool operator ==( Vector2 a, Vector2 b ) { return ( a - b ).magnitude < 1e-5f; }
 		public static bool operator !=( Vector2 a, Vector2 b ) { return !( a == b ); }
 		public static implicit operator Vector2( Vector3 v ) { return new Vector2( v.x, v.y ); }
-		public static implicit operator Vector3( Vector2 v ) { return new Vector3( v.x, v.y, 0f ); }
 		public override bool Equals( object o ) { return o is Vector2 && this == (Vector2)o; }
 		public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() << 2; }
 		public override string ToString() { return "(" + x.ToString( "F1" ) + ", " + y.ToString( "F1" ) + ")"; }
@@ -35,7 +34,6 @@ namespace UnityEngine
 		public float x, y, z;
 
 		public Vector3( float x, float y, float z ) { this.x = x; this.y = y; this.z = z; }
-		public Vector3( float x, float y ) : this( x, y, 0f ) { }
 
 		public static Vector3 zero { get { return new Vector3( 0f, 0f, 0f ); } }
 		public static Vector3 one { get { return new Vector3( 1f, 1f, 1f ); } }
@@ -55,7 +53,6 @@ namespace UnityEngine
 		}
 		public static Vector3 Lerp( Vector3 a, Vector3 b, float t ) { return a + ( b - a ) * Mathf.Clamp01( t ); }
 		public static Vector3 Scale( Vector3 a, Vector3 b ) { return new Vector3( a.x * b.x, a.y * b.y, a.z * b.z ); }
-		public static float Distance( Vector3 a, Vector3 b ) { return ( a - b ).magnitude; }
 
 		public static Vector3 operator +( Vector3 a, Vector3 b ) { return new Vector3( a.x + b.x, a.y + b.y, a.z + b.z ); }
 		public static Vector3 operator -( Vector3 a, Vector3 b ) { return new Vector3( a.x - b.x, a.y - b.y, a.z - b.z ); }
@@ -171,7 +168,6 @@ namespace UnityEngine
 		public Rect( float x, float y, float width, float height ) { this.x = x; this.y = y; this.width = width; this.height = height; }
 
 		public float xMin { get { return x; } }
-		public float yMin { get { return y; } }
 		public float xMax { get { return x + width; } }
 		public float yMax { get { return y + height; } }
 		public Vector2 center { get { return new Vector2( x + width * 0.5f, y + height * 0.5f ); } }
