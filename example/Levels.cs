@@ -15,6 +15,10 @@ public static class Levels
 		| CharacterType.MarshNaturalist | CharacterType.Residents | CharacterType.Farmers | CharacterType.Hunter;
 	const CharacterType LEVEL2_CAST = CharacterType.Prefect | CharacterType.RegionalPresident | CharacterType.TownMayor
 		| CharacterType.VillageMayor | CharacterType.MarshNaturalist | CharacterType.Residents | CharacterType.Farmers;
+	/// <summary>
+	/// The one graph asset that the level's discussion prefabs share.
+	/// </summary>
+	static TextAsset mLevelGraph;
 	static readonly string[] MOOD_NAMES = { "Angry", "Unhappy", "Meh", "Content", "Happy" };
 
 	public static void Register()
@@ -266,6 +270,7 @@ public static class Levels
 	/// </summary>
 	static void BuildCast()
 	{
+		mLevelGraph = Text( "Level.graph.txt" );
 		Mindset prefectMindset = Mind( "prefect", MoodCriterium.Scandals, Influence.Alpha, "44322110000", null );
 		prefectMindset.mbVeto = true;
 		CheckList checklist = prefectMindset.gameObject.AddComponent<CheckList>();
@@ -386,7 +391,7 @@ public static class Levels
 	{
 		Discussion discussion = new GameObject( "Discussion " + strID ).AddComponent<Discussion>();
 		discussion.mstrShortVersion = strShortVersion;
-		discussion.mSpaghettiGraph = Text( "Level.graph.txt" );
+		discussion.mSpaghettiGraph = mLevelGraph;
 		discussion.mstrDiscussionID = strID;
 		Engine.MakePrefab( discussion.gameObject );
 		return discussion;

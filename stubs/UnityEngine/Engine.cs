@@ -150,7 +150,7 @@ namespace UnityEngine
 							yield return (T)c;
 		}
 
-		static bool IsRunning( MonoBehaviour mb )
+		internal static bool IsRunning( MonoBehaviour mb )
 		{
 			return !mb.mbDestroyed && mb.enabled && mb.gameObject.activeInHierarchy;
 		}

@@ -302,7 +302,7 @@ namespace UnityEngine
 			miClickable = 0;
 			foreach( MonoBehaviour mb in lScripts )
 			{
-				if( mb.mbDestroyed || !mb.enabled || !mb.gameObject.activeInHierarchy )
+				if( !Engine.IsRunning( mb ) )
 					continue;
 				mCurrent = mb;
 				skin = mDefaultSkin;
