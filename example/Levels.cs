@@ -273,6 +273,7 @@ public static class Levels
 		mLevelGraph = Text( "Level.graph.txt" );
 		Mindset prefectMindset = Mind( "prefect", MoodCriterium.Scandals, Influence.Alpha, "44322110000", null );
 		prefectMindset.mbVeto = true;
+		prefectMindset.mMoodUpdatePriority = MoodUpdatePriority.AfterOthers;
 		CheckList checklist = prefectMindset.gameObject.AddComponent<CheckList>();
 		checklist.mstrHeader = "#checklist.prefect.header";
 		checklist.mstrFooterWin = "#checklist.prefect.win";

@@ -119,6 +119,7 @@ public class Character : MonoBehaviour
 	/// </summary>
 	public static void OnLevelLoaded() {
 		mlAllCharacters = new List<Character>();
+		miScandals = 0;
 	}
 	
 	public void Start() {

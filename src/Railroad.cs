@@ -166,6 +166,7 @@ public class Railroad : Singleton<Railroad>
 	{
 		Rebuild();
 		Character.MoveEngineeringStructures();
+		Evaluator.Instance.UpdateEvaluation();
 		Character.UpdatePopulationHappyness();
 	}
 

@@ -14,12 +14,12 @@ public class GameJobs
 		Play.Pupil();
 		Character president = Play.Who( "RegionalPresident" );
 		Mood presidentsMood = president.Mood;
-		Play.Click( Play.Who( "VillageMayor" ) );
-		Play.Click( "#village.a1" );
+		Play.Click( president );
+		Play.Click( "#president.a1" );
 		string strStats = Play.Run( "click " + Play.Text( "#generic.bye" ), "mouse 5 5", "wait 1.5" );
 		Assert.True( president.Mood < presidentsMood );
-		Assert.Contains( Play.Text( "#game.evaluator1" ) + Evaluator.Instance.Cost + "\n<IconCost>\n(red)  (+20)", strStats );
-		Assert.Contains( Play.Text( "#game.evaluator2" ) + Evaluator.Instance.Delay + "\n<IconMonths>\n(red)  (+6)", strStats );
+		Assert.Contains( Play.Text( "#game.evaluator1" ) + Evaluator.Instance.Cost + "\n<IconCost>\n(green)  (-10)", strStats );
+		Assert.Contains( Play.Text( "#game.evaluator2" ) + Evaluator.Instance.Delay + "\n<IconMonths>\n(grey)  (±0)", strStats );
 		Assert.Contains( "(grey)  (± 0 min)", strStats );
 		Assert.Matches( Play.Text( "#game.evaluator4" ) + @"\d+,\d\d%\n\(red\)  \(-\d+,\d\d points\)", strStats );
 

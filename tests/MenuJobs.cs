@@ -126,6 +126,7 @@ public class MenuJobs
 	public void InMissionMenuEndsRetriesAndHelps()
 	{
 		Play.Pupil();
+		float fSatisfaction = Evaluator.Instance.mfCurrentOverallMoodAsFloat01;
 		Application.platform = RuntimePlatform.WindowsPlayer;
 		Play.Run( "click " + Play.Text( "#game.glossary" ) );
 		Assert.Contains( "[OpenURL] file:///" + Application.streamingAssetsPath + "/Glossaire.pdf", Play.Screen );
@@ -134,8 +135,12 @@ public class MenuJobs
 		Assert.Contains( "<Help6> " + Play.Text( "#game.help6" ), strHelp );
 		Play.Run( "click OK", "wait 2" );
 		Assert.Equal( MissionManagerState.Mission, State );
+		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1.5f, -3f );
+		Assert.True( Character.Scandals > 0 );
 		Play.Run( "click " + Play.Text( "#game.menu.retry" ) );
 		Assert.True( Time.timeSinceLevelLoad < 0.5f );
+		Play.Run( "wait 1" );
+		Assert.Equal( fSatisfaction, Evaluator.Instance.mfCurrentOverallMoodAsFloat01 );
 		Play.Run( "click " + Play.Text( "#game.menu.end" ) );
 		Assert.Equal( MissionManagerState.EndScreen, State );
 	}

@@ -68,23 +68,23 @@ public class MissionJobs
 		Play.Click( "#mayor.a1" );
 		Play.Run( "click " + Play.Text( "#generic.bye" ), "wait 1.5" );
 		Railroad railroad = Railroad.Instance;
-		Transform point = railroad.transform.GetChild( 2 );
+		Transform point = railroad.transform.GetChild( 3 );
 		string strHover = Play.Run( Play.Mouse( point.position ) );
 		Assert.Contains( "cursor: CursorHand", strHover );
 		Assert.Contains( Play.Text( "#game.help3" ), strHover );
 		float fLength = railroad.TotalLength, fRideTime = Evaluator.Instance.RideTime;
-		int iCost = Evaluator.Instance.Cost, iDelay = Evaluator.Instance.Delay;
 		Assert.Equal( new[] { 1, 1, 0 }, new[] { railroad.NumberOfRiverBridges, railroad.NumberOfRoadBridges, railroad.Warnings } );
-		Assert.NotEqual( Mood.Angry, Play.Who( "MarshNaturalist" ).Mood );
+		Assert.Equal( new[] { Mood.Happy, Mood.Content }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood } );
 
-		Play.Drag( point, 1.5f, -3f );
-		Assert.Equal( new Vector3( 1.5f, 0f, -3f ).x, point.position.x, 2 );
+		// Cost 35 and delay 97 lie in the president's zone (35 - 20) / 3 = 5 and the banker's (97 - 60) / 5 = 7.
+		string strStats = Play.Drag( point, 8f, -6f );
+		Assert.Equal( 8f, point.position.x, 2 );
 		Assert.NotEqual( fLength, railroad.TotalLength );
 		Assert.NotEqual( fRideTime, Evaluator.Instance.RideTime );
-		Assert.NotEqual( iCost, Evaluator.Instance.Cost );
-		Assert.NotEqual( iDelay, Evaluator.Instance.Delay );
-		Assert.Equal( 1, railroad.Warnings );
-		Assert.Equal( Mood.Angry, Play.Who( "MarshNaturalist" ).Mood );
+		Assert.Contains( Play.Text( "#game.evaluator1" ) + "35\n", strStats );
+		Assert.Contains( Play.Text( "#game.evaluator2" ) + "97\n", strStats );
+		Assert.Equal( new[] { Mood.Unhappy, Mood.Meh }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood } );
+		Assert.Equal( 2, railroad.Warnings );
 		int iBridges = 0;
 		foreach( GameObject go in Engine.Objects )
 			if( go.GetComponent<Bridge>() != null )
@@ -164,17 +164,19 @@ public class MissionJobs
 	public void FailedTantrumAndChecklistShowTheirBubbleWithOK()
 	{
 		Play.Pupil();
-		Character residents = Play.Who( "Residents" );
+		Character residents = Play.Who( "Residents" ), councillor = Play.Who( "OppositionCouncillor" ), prefect = Play.Who( "Prefect" );
+		Assert.Equal( Mood.Content, councillor.Mood );
 		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1.5f, -3f );
+		Assert.Equal( new[] { Mood.Meh, Mood.Meh }, new[] { residents.Mood, councillor.Mood } );
 		Play.Drag( Railroad.Instance.transform.GetChild( 3 ), 1.5f, 4f );
 		Assert.False( residents.mTantrumCheckPoint.Valid );
-		Assert.Equal( Mood.Angry, residents.Mood );
+		Assert.Equal( new[] { Mood.Angry, Mood.Angry }, new[] { residents.Mood, councillor.Mood } );
 		Assert.Contains( residents.mTantrumCheckPoint.LocalizedText, Play.Click( residents ) );
 		Play.Run( "click OK", "wait 1.5" );
 		Assert.Null( Character.SelectedCharacter );
 
-		CheckList checklist = Play.Who( "Prefect" ).Mindset.mChecklist;
-		string strChecklist = Play.Click( Play.Who( "Prefect" ) );
+		CheckList checklist = prefect.Mindset.mChecklist;
+		string strChecklist = Play.Click( prefect );
 		Assert.Contains( Play.Text( checklist.mstrHeader ), strChecklist );
 		foreach( CheckPoint checkPoint in checklist.maCheckpoints )
 			Assert.Contains( ( checkPoint.Valid ? "<CheckOn>\n" : "<CheckOff>\n" ) + checkPoint.LocalizedText, strChecklist );

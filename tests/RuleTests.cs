@@ -48,7 +48,6 @@ public class RuleTests
 	{
 		Play.Pupil( "borizoukavel" );
 		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1f, -2f );
-		Character.UpdatePopulationHappyness();
 		foreach( Character c in Character.GetAllCharacters().Where( c => c.Active ) )
 		{
 			Mindset m = c.Mindset;
@@ -69,27 +68,6 @@ public class RuleTests
 			Assert.Same( m.maAttitudesByDistance[Mathf.Clamp( iZone, 0, 10 )], Play.Field<Attitude>( c, "mAttitude" ) );
 		}
 		Assert.Equal( Character.GetAllCharacters().Count( c => c.Active && c.Mood == Mood.Angry && c.mModel.activeSelf ), Character.Scandals );
-	}
-
-	[Fact]
-	public void AngerIsForcedByFailedChecksAndCopiedFromTheOther()
-	{
-		Play.Pupil();
-		Character residents = Play.Who( "Residents" ), councillor = Play.Who( "OppositionCouncillor" ), prefect = Play.Who( "Prefect" );
-		Assert.Equal( Mood.Indifferent, residents.Mood );
-		Assert.Equal( Mood.Content, councillor.Mood );
-		Assert.NotEqual( Mood.Angry, prefect.Mood );
-
-		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1.5f, -3f );
-		Assert.Equal( Mood.Meh, residents.Mood );
-		Assert.Equal( Mood.Meh, councillor.Mood );
-		Play.Drag( Railroad.Instance.transform.GetChild( 3 ), 1.5f, 4f );
-		Assert.Equal( Mood.Angry, residents.Mood );
-		Assert.Equal( Mood.Angry, councillor.Mood );
-		Assert.True( Character.Scandals > 2 );
-		Character.UpdatePopulationHappyness();
-		Assert.False( prefect.Mindset.mChecklist.Valid );
-		Assert.Equal( Mood.Angry, prefect.Mood );
 	}
 
 	[Fact]
