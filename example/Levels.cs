@@ -83,7 +83,6 @@ public static class Levels
 				NewMission( "Level1", "Régional", LEVEL1_CAST ), NewMission( "Level2", "Local", LEVEL2_CAST ) ) };
 		manager.mMagicIcon = Tex( "MagicIcon" );
 		manager.mBlack = Tex( "Black" );
-		manager.mQuitIcon = Tex( "QuitIcon" );
 		manager.mSkin = new GUISkin();
 		manager.mLogos = Tex( "Logos", 1024, 160 );
 		GameObject renderPivot = Make( "RenderCameraPivot", manager.transform, new Vector3( 100f, 0f, 0f ) );
@@ -182,14 +181,10 @@ public static class Levels
 		input.mTrackMaterial.name = "Track";
 
 		Evaluator evaluator = Make( "Evaluator", null, Vector3.zero ).AddComponent<Evaluator>();
-		evaluator.mtexCalendar = Tex( "Calendar" );
-		evaluator.mtexMoneyBag = Tex( "MoneyBag" );
-		evaluator.mtexStopwatch = Tex( "Stopwatch" );
 		evaluator.maBigSmileyFacesByMood = ByMood( "Face", false );
 		evaluator.maBigSmileyBase = Tex( "FaceBase", 64, 64 );
 		evaluator.maBigSmileyGradient = Tex( "FaceGradient", 256, 1 );
 		evaluator.mTextureVeto = Tex( "Veto" );
-		evaluator.mIconYears = Tex( "IconYears" );
 		evaluator.mIconMonths = Tex( "IconMonths" );
 		evaluator.mIconCost = Tex( "IconCost" );
 

@@ -63,7 +63,6 @@ public class MenuJobs
 	{
 		Play.Start();
 		Assert.Contains( "{ratimalakorato}", Play.Run( "click ButtonStudent" ) );
-		Assert.Contains( Play.Text( "#menu.magic.bad" ), Play.Run( "type ba-be", "enter" ) );
 		Play.Run( "type BorizouKavel", "enter", "wait 1" );
 		Assert.Equal( MissionManagerState.Mission, State );
 		Assert.Equal( 2, MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>().maMissions.Length );
@@ -99,11 +98,21 @@ public class MenuJobs
 		Assert.False( hunter.Active || hunter.gameObject.activeSelf );
 		Assert.Contains( "[ ] <b>Chasseur", strScreen );
 		Assert.DoesNotContain( "{" + strWord + "}", strScreen );
+		strWord = Regex.Match( strScreen, @"\{([a-z]+(-[a-z]+){6})\}" ).Groups[1].Value;
+		CharacterType firstCast = MissionManager.Instance.CurrentMission.mCharacterTypeMask;
 
 		Play.Run( "click Local", "wait 1" );
 		Assert.Equal( 2, Application.loadedLevel );
 		Play.Run( "click " + Play.Text( "#generic.interface.back" ) );
 		Assert.Equal( MissionManagerState.TeacherChoiceScenario, State );
+
+		Play.Run( "click " + Play.Text( "#menu.scenario" ), "type " + strWord.ToUpper(), "enter", "wait 1" );
+		Assert.Equal( MissionManagerState.Mission, State );
+		Scenario scenario = MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>();
+		Assert.Equal( new[] { 3, 2, 20, 2 }, new[] { MissionManager.Difficulty, MissionManager.Vocabulary, scenario.miTimeLimit, scenario.miMapsCode } );
+		Assert.Equal( firstCast, scenario.maMissions[0].mCharacterTypeMask );
+		Assert.Equal( MissionManager.Instance.maPredefinedScenarioPrefabs[1].maMissions[1].mCharacterTypeMask, scenario.maMissions[1].mCharacterTypeMask );
+		Assert.Null( GameObject.Find( "Hunter" ) );
 	}
 
 	[Fact]
@@ -136,7 +145,8 @@ public class MenuJobs
 		Play.Run( "click OK", "wait 2" );
 		Assert.Equal( MissionManagerState.Mission, State );
 		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1.5f, -3f );
-		Assert.True( Character.Scandals > 0 );
+		// The naturalist and the hunter are angry.
+		Assert.Equal( 2, Character.Scandals );
 		Play.Run( "click " + Play.Text( "#game.menu.retry" ) );
 		Assert.True( Time.timeSinceLevelLoad < 0.5f );
 		Play.Run( "wait 1" );

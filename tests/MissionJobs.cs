@@ -16,16 +16,19 @@ public class MissionJobs
 		Application.platform = RuntimePlatform.WindowsPlayer;
 		Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
 		Character village = Play.Who( "VillageMayor" ), prefect = Play.Who( "Prefect" );
+		int iCost = Evaluator.Instance.Cost;
 		Play.Click( village );
-		Play.Click( "#village.a1" );
-		Play.Click( "#generic.bye" );
-		Assert.Contains( Play.Text( "#sol.tunnel" ), Play.Run( "wait 1.5", "hold LeftAlt" ) );
-		Assert.DoesNotContain( Play.Text( "#sol.tunnel" ), Play.Run( "mouse 5 5", "let LeftAlt" ) );
+		Play.Click( "#village.a2" );
+		Play.Click( "#village.a4" );
+		Assert.Equal( iCost + 5 + 4, Evaluator.Instance.Cost );
+		Assert.Contains( Play.Text( "#pay.village" ), Play.Run( "wait 1.5", "hold LeftAlt" ) );
+		Assert.DoesNotContain( Play.Text( "#pay.village" ), Play.Run( "mouse 5 5", "let LeftAlt" ) );
 
 		string strEnd = Play.Run( "click " + Play.Text( "#game.menu.end" ), "wait 3" );
 		Assert.Equal( GameObject.Find( "FinalOverviewMarker" ).transform.position, GameObject.Find( "CameraPivot" ).transform.position );
-		Assert.Contains( Play.Text( "#sol.tunnel" ), strEnd );
-		Assert.Contains( "◌ " + prefect.Mindset.mChecklist.maCheckpoints[0].LocalizedTextShort, strEnd );
+		Assert.Contains( Play.Text( "#sol.detour" ), strEnd );
+		Assert.Contains( Play.Text( "#pay.village" ), strEnd );
+		Assert.Contains( "● " + prefect.Mindset.mChecklist.maCheckpoints[0].LocalizedTextShort, strEnd );
 		Assert.Contains( "Pas de virages serrés !", strEnd );
 		Assert.NotEqual( Vector2.zero, village.mvFinalBubbleOffset );
 		Assert.False( village.mFinalBubbleRect.Overlaps( prefect.mFinalBubbleRect ) );
@@ -72,18 +75,19 @@ public class MissionJobs
 		string strHover = Play.Run( Play.Mouse( point.position ) );
 		Assert.Contains( "cursor: CursorHand", strHover );
 		Assert.Contains( Play.Text( "#game.help3" ), strHover );
-		float fLength = railroad.TotalLength, fRideTime = Evaluator.Instance.RideTime;
+		float fLength = railroad.TotalLength;
 		Assert.Equal( new[] { 1, 1, 0 }, new[] { railroad.NumberOfRiverBridges, railroad.NumberOfRoadBridges, railroad.Warnings } );
-		Assert.Equal( new[] { Mood.Happy, Mood.Content }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood } );
+		Assert.Equal( new[] { Mood.Happy, Mood.Content, Mood.Happy }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood, Play.Who( "Concessionaire" ).Mood } );
 
-		// Cost 35 and delay 97 lie in the president's zone (35 - 20) / 3 = 5 and the banker's (97 - 60) / 5 = 7.
+		// Cost 35, delay 97 and ride time 5:15 lie in the president's zone (35 - 20) / 3 = 5, the
+		// banker's (97 - 60) / 5 = 7 and the concessionaire's (315 - 180) / 15 = 9.
 		string strStats = Play.Drag( point, 8f, -6f );
 		Assert.Equal( 8f, point.position.x, 2 );
 		Assert.NotEqual( fLength, railroad.TotalLength );
-		Assert.NotEqual( fRideTime, Evaluator.Instance.RideTime );
 		Assert.Contains( Play.Text( "#game.evaluator1" ) + "35\n", strStats );
 		Assert.Contains( Play.Text( "#game.evaluator2" ) + "97\n", strStats );
-		Assert.Equal( new[] { Mood.Unhappy, Mood.Meh }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood } );
+		Assert.Contains( Play.Text( "#game.evaluator3" ) + "5:15\n", strStats );
+		Assert.Equal( new[] { Mood.Unhappy, Mood.Meh, Mood.Angry }, new[] { Play.Who( "Banker" ).Mood, Play.Who( "RegionalPresident" ).Mood, Play.Who( "Concessionaire" ).Mood } );
 		Assert.Equal( 2, railroad.Warnings );
 		int iBridges = 0;
 		foreach( GameObject go in Engine.Objects )

@@ -106,15 +106,7 @@ namespace UnityEngine
 			GUI.RunPasses( Behaviours().Where( mb => mb.mbAwoken && IsRunning( mb ) && FindMethod( mb.GetType(), "OnGUI", 0 ) != null ).ToList() );
 
 			foreach( Object obj in mlToDestroy.ToArray() )
-			{
-				if( obj is GameObject )
-					DestroyNow( (GameObject)obj );
-				else if( obj is Component )
-				{
-					obj.mbDestroyed = true;
-					( (Component)obj ).gameObject.mlComponents.Remove( (Component)obj );
-				}
-			}
+				DestroyNow( (GameObject)obj );
 			mlToDestroy.Clear();
 
 			Input.EndFrame();

@@ -31,8 +31,6 @@ namespace UnityEngine
 			Engine.Register( this );
 		}
 
-		public GameObject() : this( "New Game Object" ) { }
-
 		public Transform transform { get { return (Transform)mlComponents[0]; } }
 		public GameObject gameObject { get { return this; } }
 		public bool activeSelf { get { return mbActiveSelf; } }
@@ -56,8 +54,7 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// As the engine's serializer does, null public arrays become empty and null public
-		/// serializable class fields get an instance.
+		/// As the engine's serializer does, null public arrays become empty.
 		/// </summary>
 		public T AddComponent<T>() where T : Component, new()
 		{
@@ -70,8 +67,6 @@ namespace UnityEngine
 						continue;
 					if( f.FieldType.IsArray )
 						f.SetValue( c, Array.CreateInstance( f.FieldType.GetElementType(), 0 ) );
-					else if( f.FieldType.IsClass && f.FieldType != typeof( string ) && !typeof( Object ).IsAssignableFrom( f.FieldType ) && f.FieldType.IsDefined( typeof( SerializableAttribute ), false ) )
-						f.SetValue( c, Activator.CreateInstance( f.FieldType, true ) );
 				}
 			}
 			Attach( c );

@@ -34,8 +34,7 @@ namespace UnityEngine
 
 		public static void DontDestroyOnLoad( Object obj )
 		{
-			GameObject go = obj as GameObject ?? ( (Component)obj ).gameObject;
-			go.mbKeptOnLoad = true;
+			( (GameObject)obj ).mbKeptOnLoad = true;
 		}
 
 		/// <summary>

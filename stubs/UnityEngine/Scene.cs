@@ -78,7 +78,6 @@ namespace UnityEngine
 	{
 		public Vector3 point;
 		public Vector3 normal;
-		public float distance;
 		public Collider collider;
 	}
 
@@ -182,7 +181,6 @@ namespace UnityEngine
 					fBest = fDistance;
 					hitInfo.point = ray.GetPoint( fDistance );
 					hitInfo.normal = vNormal;
-					hitInfo.distance = fDistance;
 					hitInfo.collider = c;
 					bHit = true;
 				}

@@ -12,9 +12,9 @@ namespace UnityEngine
 {
 	public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsWebPlayer, WindowsEditor, LinuxPlayer }
 
-	public enum KeyCode { None, Return, Escape, Space, T, LeftAlt, RightAlt, LeftShift }
+	public enum KeyCode { T, LeftAlt }
 
-	public enum CursorMode { Auto, ForceSoftware }
+	public enum CursorMode { Auto }
 
 	public static class Time
 	{
