@@ -7,6 +7,8 @@ using Xunit;
 /// </summary>
 public class MenuJobs
 {
+	const string MAGIC_WORD = @"\{([a-z]+(-[a-z]+){6})\}";
+
 	static MissionManagerState State { get { return MissionManager.Instance.State; } }
 
 	[Fact]
@@ -65,7 +67,7 @@ public class MenuJobs
 		Assert.Contains( "{ratimalakorato}", Play.Run( "click ButtonStudent" ) );
 		Play.Run( "type BorizouKavel", "enter", "wait 1" );
 		Assert.Equal( MissionManagerState.Mission, State );
-		Assert.Equal( 2, MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>().maMissions.Length );
+		Assert.Equal( 2, Play.CurrentScenario.maMissions.Length );
 	}
 
 	[Fact]
@@ -91,14 +93,14 @@ public class MenuJobs
 		Play.Run( "click Difficile" );
 		Assert.Equal( 30, cost.MaxValue );
 
-		string strWord = Regex.Match( Play.Screen, @"\{([a-z]+(-[a-z]+){6})\}" ).Groups[1].Value;
+		string strWord = Regex.Match( Play.Screen, MAGIC_WORD ).Groups[1].Value;
 		Character hunter = Play.Who( "Hunter" );
 		Assert.True( hunter.Active );
 		string strScreen = Play.Run( "click Chasseur" );
 		Assert.False( hunter.Active || hunter.gameObject.activeSelf );
 		Assert.Contains( "[ ] <b>Chasseur", strScreen );
 		Assert.DoesNotContain( "{" + strWord + "}", strScreen );
-		strWord = Regex.Match( strScreen, @"\{([a-z]+(-[a-z]+){6})\}" ).Groups[1].Value;
+		strWord = Regex.Match( strScreen, MAGIC_WORD ).Groups[1].Value;
 		CharacterType firstCast = MissionManager.Instance.CurrentMission.mCharacterTypeMask;
 
 		Play.Run( "click Local", "wait 1" );
@@ -108,7 +110,7 @@ public class MenuJobs
 
 		Play.Run( "click " + Play.Text( "#menu.scenario" ), "type " + strWord.ToUpper(), "enter", "wait 1" );
 		Assert.Equal( MissionManagerState.Mission, State );
-		Scenario scenario = MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>();
+		Scenario scenario = Play.CurrentScenario;
 		Assert.Equal( new[] { 3, 2, 20, 2 }, new[] { MissionManager.Difficulty, MissionManager.Vocabulary, scenario.miTimeLimit, scenario.miMapsCode } );
 		Assert.Equal( firstCast, scenario.maMissions[0].mCharacterTypeMask );
 		Assert.Equal( MissionManager.Instance.maPredefinedScenarioPrefabs[1].maMissions[1].mCharacterTypeMask, scenario.maMissions[1].mCharacterTypeMask );

@@ -43,6 +43,8 @@ static class Play
 		return Run( "wait 0.1" );
 	}
 
+	public static Scenario CurrentScenario { get { return MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>(); } }
+
 	public static string Text( string strKey, string strColor = "blue" ) { return Localized.Text( strKey, strColor ); }
 
 	public static string Click( string strKey ) { return Run( "click " + Text( strKey ) ); }

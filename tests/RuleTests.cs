@@ -7,8 +7,6 @@ using Xunit;
 /// </summary>
 public class RuleTests
 {
-	static Scenario CurrentScenario { get { return MissionManager.Instance.CurrentMission.transform.parent.GetComponent<Scenario>(); } }
-
 	[Fact]
 	public void MagicWordsThatDontDecodeAreRefused()
 	{
@@ -104,10 +102,10 @@ public class RuleTests
 		{
 			checkPoint.mMoodCriterium = aCriteria[i];
 			checkPoint.maMaxValueByDifficulty = new[] { aValues[i], aValues[i] - 1, 0, 0 };
-			CurrentScenario.miDifficulty = 1;
+			Play.CurrentScenario.miDifficulty = 1;
 			checkPoint.UpdateValidity();
 			Assert.False( checkPoint.Valid, aCriteria[i].ToString() );
-			CurrentScenario.miDifficulty = 0;
+			Play.CurrentScenario.miDifficulty = 0;
 			checkPoint.UpdateValidity();
 			Assert.True( checkPoint.Valid, aCriteria[i].ToString() );
 		}
