@@ -419,6 +419,7 @@ public class Character : MonoBehaviour
 	public static void UpdatePopulationHappyness() {
 		
 		Evaluator.Instance.ClearSins();
+		Singleton<Evaluator>.Instance.UpdateEvaluation();
 		
 		for ( int i = 0; i < System.Enum.GetNames( typeof(MoodUpdatePriority) ).Length; i++ ) {
 			foreach ( Character character in mlAllCharacters ) {

@@ -166,7 +166,6 @@ public class Railroad : Singleton<Railroad>
 	{
 		Rebuild();
 		Character.MoveEngineeringStructures();
-		Evaluator.Instance.UpdateEvaluation();
 		Character.UpdatePopulationHappyness();
 	}
 

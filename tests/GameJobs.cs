@@ -13,15 +13,21 @@ public class GameJobs
 	{
 		Play.Pupil();
 		Character president = Play.Who( "RegionalPresident" );
-		Mood presidentsMood = president.Mood;
+		Play.Click( Play.Who( "Concessionaire" ) );
+		Play.Click( "#company.a1" );
+		// The speed deal ends the dialog: cost 21 + 10 puts the president in zone 3 of "44433221100"
+		Assert.Equal( Mood.Content, president.Mood );
+		Assert.Matches( Play.Text( "#game.evaluator4" ) + @"\d+,\d\d%\n\(red\)  \(-\d+,\d\d points\)", Play.Run( "wait 1" ) );
+
 		Play.Click( president );
 		Play.Click( "#president.a1" );
 		string strStats = Play.Run( "click " + Play.Text( "#generic.bye" ), "mouse 5 5", "wait 1.5" );
-		Assert.True( president.Mood < presidentsMood );
+		// Back at cost 21 he would be happy, but the region's payment costs him one step
+		Assert.Equal( Mood.Content, president.Mood );
 		Assert.Contains( Play.Text( "#game.evaluator1" ) + Evaluator.Instance.Cost + "\n<IconCost>\n(green)  (-10)", strStats );
 		Assert.Contains( Play.Text( "#game.evaluator2" ) + Evaluator.Instance.Delay + "\n<IconMonths>\n(grey)  (±0)", strStats );
 		Assert.Contains( "(grey)  (± 0 min)", strStats );
-		Assert.Matches( Play.Text( "#game.evaluator4" ) + @"\d+,\d\d%\n\(red\)  \(-\d+,\d\d points\)", strStats );
+		Assert.Contains( Play.Text( "#game.evaluator4" ) + "87,90%\n(grey)  (±0 points)", strStats );
 
 		Play.Click( Play.Who( "MarshNaturalist" ) );
 		Play.Click( "#naturalist.a2" );
