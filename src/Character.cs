@@ -149,7 +149,7 @@ public class Character : MonoBehaviour
 			}
 				
 		}
-		else if ( mMindset.mMoodCriterium == MoodCriterium.TrackDistance ) {
+		else if ( mMindset != null && mMindset.mMoodCriterium == MoodCriterium.TrackDistance ) {
 			Debug.LogError( "Character " + name+ " doesn't have a zone projector. That's very bad, because he needs it to know here 'his' zone is. Please put it back. You might deactivate it, but don't remove it.\nLove, Sam");
 			Debug.Break();
 		}
@@ -163,9 +163,8 @@ public class Character : MonoBehaviour
 		else if ( mModel.GetComponent<Animation>()["upright_ranting"] == null ) {
 			Debug.Log( name + ".mModel.animation['upright_ranting'] = null " );
 		}		
-		
-		
-		mModel.GetComponent<Animation>()["upright_ranting"].speed = 2f;		
+		else
+			mModel.GetComponent<Animation>()["upright_ranting"].speed = 2f;		
 		
 		if ( mstrName == string.Empty )
 			mstrName = Singleton<Baptistry>.Instance.GetRandomName( mbMale );
@@ -189,6 +188,7 @@ public class Character : MonoBehaviour
 	IEnumerator LateStart() {
 		if ( mMindset == null ) {
 			Debug.LogError( name + " doesn't have Mindset, verboten!");
+			yield break;
 		}
 		for (int i = 0; i < (int)mMindset.mMoodUpdatePriority+1; i++)
 			yield return null;
@@ -427,7 +427,7 @@ public class Character : MonoBehaviour
 				if ( character == null ) { 
 					Debug.LogWarning( "mlAllCharacters contains null characters!" );
 				}
-				else if ( ( (int)character.mMindset.mMoodUpdatePriority == i && character.mbActive ) ) 
+				else if ( ( character.mMindset != null && (int)character.mMindset.mMoodUpdatePriority == i && character.mbActive ) ) 
 					character.UpdateHappyness();
 			}
 		}
@@ -635,6 +635,9 @@ public class Character : MonoBehaviour
 			ApplyFinalBubblesRepulsiveForces();
 		}
 		
+		if ( mModel.GetComponent<Animation>() == null )
+			return;
+		
 		bool bNeedRanting = mMood == Mood.Angry && (this == mTargetedCharacter || this == mSelectedCharacter);
 		bool bAlreadyRanting = mModel.GetComponent<Animation>().IsPlaying( "upright_ranting" );
 		
@@ -648,6 +651,7 @@ public class Character : MonoBehaviour
 		}
 		else if ( bAlreadyRanting && !bNeedRanting ) {
 			mModel.GetComponent<Animation>().CrossFade("upright_waiting");
+			StopCoroutine( "WaitAndRant" );
 			foreach ( GameObject associate in maAssociation ) {
 				associate.GetComponent<Animation>().CrossFade("upright_waiting");
 			}

@@ -117,6 +117,14 @@ public class Discussion : Spaghetti.SpaghettiMachine
         Spaghetti.Panel[] mastersPanels = mastersDiscussion.GetPanels();
         Spaghetti.Panel[] myPanels = GetPanels();
 
+        // No panel matches a null solution, so it is copied as it is
+        if (mastersDiscussion.CurrentSolution == null)
+        {
+            mbAvoidInfiniteRecursionFlag = true;
+            CurrentSolution = null;
+            mbAvoidInfiniteRecursionFlag = false;
+        }
+
         // Panels are matched by index, which relies on both machines having loaded the same graph
         // so that panel i is the same node in each. The loop stops at the shorter array.
         for (int i = 0; i < mastersPanels.Length && i < myPanels.Length; ++i)

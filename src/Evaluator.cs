@@ -410,9 +410,9 @@ public class Evaluator : Singleton<Evaluator>
     {
         get
         {
-            // Samples row 0 of the gradient at x = round(width × mood01); for example, a width of
-            // 256 and a mood of 0.5 read pixel 128.
-            return maBigSmileyGradient.GetPixel(Mathf.RoundToInt(maBigSmileyGradient.width * mfCurrentOverallMoodAsFloat01), 0);
+            // Samples row 0 of the gradient at x = round((width - 1) × mood01); for example, a width
+            // of 256 and a mood of 1 read the last pixel, 255.
+            return maBigSmileyGradient.GetPixel(Mathf.RoundToInt((maBigSmileyGradient.width - 1) * mfCurrentOverallMoodAsFloat01), 0);
         }
     }
 

@@ -266,6 +266,11 @@ namespace UnityEngine
 			return true;
 		}
 
+		internal static void StopCoroutines( MonoBehaviour owner, string methodName )
+		{
+			mlCoroutines.RemoveAll( co => co.mOwner == owner && co.mstrMethodName == methodName );
+		}
+
 		/// <summary>
 		/// Runs a coroutine to its next yield and schedules it: null resumes on the next frame,
 		/// WaitForSeconds after that much game time. It stops with its object.

@@ -131,6 +131,7 @@ namespace UnityEngine
 	{
 		internal MonoBehaviour mOwner;
 		internal IEnumerator mRoutine;
+		internal string mstrMethodName;
 		internal int miResumeFrame;
 		internal float mfResumeTime;
 	}
@@ -163,7 +164,14 @@ namespace UnityEngine
 		public Coroutine StartCoroutine( string methodName, object value )
 		{
 			MethodInfo method = Engine.FindMethod( GetType(), methodName, 1 );
-			return StartCoroutine( (IEnumerator)method.Invoke( this, new object[] { value } ) );
+			Coroutine co = StartCoroutine( (IEnumerator)method.Invoke( this, new object[] { value } ) );
+			co.mstrMethodName = methodName;
+			return co;
 		}
+
+		/// <summary>
+		/// Stops every waiting coroutine of this behaviour that was started by this method name.
+		/// </summary>
+		public void StopCoroutine( string methodName ) { Engine.StopCoroutines( this, methodName ); }
 	}
 }
