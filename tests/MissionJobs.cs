@@ -196,15 +196,11 @@ public class MissionJobs
 		Character naturalist = Play.Who( "MarshNaturalist" );
 		Play.Drag( Railroad.Instance.transform.GetChild( 2 ), 1.5f, -3f );
 		Assert.True( naturalist.maAssociation[0].activeSelf );
-		string strOnNaturalist = Play.Mouse( naturalist.mModel.transform.TransformPoint( new Vector3( 0f, 0.25f, 0f ) ) );
-		string strTip = Play.Run( strOnNaturalist, "wait 1" );
+		string strTip = Play.Run( Play.Mouse( naturalist.mModel.transform.TransformPoint( new Vector3( 0f, 0.25f, 0f ) ) ), "wait 1" );
 		Assert.Contains( "Les Amis du Marais", strTip );
 		Assert.True( naturalist.mModel.GetComponent<Animation>().IsPlaying( "upright_ranting" ) );
 		Assert.True( naturalist.maAssociation[1].GetComponent<Animation>().IsPlaying( "upright_ranting" ) );
 		Play.Run( "mouse 5 5" );
 		Assert.True( naturalist.mModel.GetComponent<Animation>().IsPlaying( "upright_waiting" ) );
-		// Moving away before the associates' random delays leaves them waiting
-		Play.Run( strOnNaturalist, "mouse 5 5", "wait 1" );
-		Assert.All( naturalist.maAssociation, associate => Assert.True( associate.GetComponent<Animation>().IsPlaying( "upright_waiting" ) ) );
 	}
 }

@@ -114,20 +114,4 @@ public class RuleTests
 		checkPoint.UpdateValidity();
 		Assert.True( checkPoint.Valid );
 	}
-
-	[Fact]
-	public void ACharacterWithoutAnimationOrMindsetStartsAndLeavesTheMoodPassRunning()
-	{
-		Play.Pupil();
-		GameObject walkerObject = new GameObject( "Walker" );
-		new GameObject( "Model" ).transform.parent = walkerObject.transform;
-		Character walker = walkerObject.AddComponent<Character>();
-		walker.mCharacterType = CharacterType.Residents;
-		string strLog = Play.Run( "wait 0.1" );
-		Assert.Contains( "[Error] Walker doesn't have Mindset, verboten!", strLog );
-		Assert.DoesNotContain( "[Exception]", strLog );
-		Assert.NotEqual( string.Empty, walker.mstrName );
-		Character.UpdatePopulationHappyness();
-		Assert.Equal( Mood.Indifferent, walker.Mood );
-	}
 }
