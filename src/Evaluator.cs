@@ -309,25 +309,25 @@ public class Evaluator : Singleton<Evaluator>
                         {
                             // The change compares the whole-number parts of RideTime directly, not
                             // the minute part computed above.
-                            int MinutesAfter = Mathf.FloorToInt(mfRideTime);
-                            int MinutesBefore = Mathf.FloorToInt(mfOldRideTime);
+                            int iRideTimeAfter = Mathf.FloorToInt(mfRideTime);
+                            int iRideTimeBefore = Mathf.FloorToInt(mfOldRideTime);
                             
-                            if (MinutesBefore == MinutesAfter)
+                            if (iRideTimeBefore == iRideTimeAfter)
                             {
                                 GUI.color = Color.grey;
                                 GUILayout.Label(" (± 0 min)", GUI.skin.FindStyle("ScreenText"));
                                 GUI.color = Color.white;
                             }
-                            else if (MinutesBefore < MinutesAfter)
+                            else if (iRideTimeBefore < iRideTimeAfter)
                             {
                                 GUI.color = Color.red;
-                                GUILayout.Label(" (+" + (MinutesAfter -MinutesBefore) + ")", GUI.skin.FindStyle("ScreenText"));
+                                GUILayout.Label(" (+" + (iRideTimeAfter -iRideTimeBefore) + ")", GUI.skin.FindStyle("ScreenText"));
                                 GUI.color = Color.white;
                             }
                             else
                             {
                                 GUI.color = Color.green;
-                                GUILayout.Label(" (-" + (MinutesBefore - MinutesAfter) + ")", GUI.skin.FindStyle("ScreenText"));
+                                GUILayout.Label(" (-" + (iRideTimeBefore - iRideTimeAfter) + ")", GUI.skin.FindStyle("ScreenText"));
                                 GUI.color = Color.white;
                             }
                         }

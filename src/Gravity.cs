@@ -16,14 +16,14 @@ public class Gravity
     public static Vector3 GlueToGround(Vector3 vInput)
     {
         float maxDistance = 500.0f;
-        Ray retval = new Ray(vInput + maxDistance * Vector3.up, -Vector3.up);
+        Ray ray = new Ray(vInput + maxDistance * Vector3.up, -Vector3.up);
         RaycastHit hit;
         hit = new RaycastHit();
         int layerMask = 1 << LayerMask.NameToLayer("Terrain");
 
         // On a miss the input is returned unchanged and LastNormal keeps the normal of the
         // previous hit.
-        if (Physics.Raycast(retval, out hit, maxDistance * 2.0f, layerMask))
+        if (Physics.Raycast(ray, out hit, maxDistance * 2.0f, layerMask))
         {
             mvLastNormal = hit.normal;
 

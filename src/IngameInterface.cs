@@ -434,12 +434,12 @@ public class IngameInterface : Singleton<IngameInterface>
 		// Uses the small smileys with an index offset of one, unlike the big bubble.
 		Texture2D moodTexture = character.Mood == Mood.Indifferent ? null : maSmileysByMood[ (int)character.Mood +1 ];
 
-		float yMin = 20.0f;
+		float margin = 20.0f;
 		Vector3 wp = Camera.main.WorldToScreenPoint( character.SmileyPoint );
 		wp.y = Screen.height - wp.y;
 		// Clamps the anchor only 20 pixels from the screen edges; the actual horizontal fit is
 		// done with the tooltip width measured on an earlier pass.
-		wp.x = Mathf.Clamp( wp.x, yMin, Screen.width-yMin );
+		wp.x = Mathf.Clamp( wp.x, margin, Screen.width-margin );
 
 		float width = 900.0f;
 		Rect rect = new Rect( wp.x - width*0.5f, 0.0f, width, wp.y );

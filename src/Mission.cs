@@ -12,8 +12,8 @@ public class Mission : MonoBehaviour
 		DontDestroyOnLoad( gameObject );
 	}
 	
-	public bool Allows( Character bob )
+	public bool Allows( Character character )
 	{
-		return ((int)mCharacterTypeMask & (int)bob.mCharacterType) != 0;
+		return ((int)mCharacterTypeMask & (int)character.mCharacterType) != 0;
 	}
 }

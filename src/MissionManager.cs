@@ -15,7 +15,7 @@ public class MissionManager : Singleton<MissionManager>
 	
 	const float PANEL_WIDTH = 400;
 	const float OPEN_TIME = 0.25f;
-	Vector2 mfScrollPosition = Vector2.zero;
+	Vector2 mvScrollPosition = Vector2.zero;
 	
 	public Scenario[] maPredefinedScenarioPrefabs;
 	public Texture2D mMagicIcon;
@@ -541,7 +541,7 @@ public class MissionManager : Singleton<MissionManager>
 		GUILayout.Label("", mSkin.FindStyle("-------"));
 		GUILayout.Label(Localized.Text("#settings.actors", "blue"), mSkin.FindStyle("MenuLabel"));
 		
-		mfScrollPosition = GUILayout.BeginScrollView( mfScrollPosition );
+		mvScrollPosition = GUILayout.BeginScrollView( mvScrollPosition );
 		
 		for ( int i = 0; i < System.Enum.GetNames(typeof(CharacterType)).Length; ++i )
 		{
@@ -1173,12 +1173,12 @@ public class MissionManager : Singleton<MissionManager>
 		}
 		
 		// Check if all syllabs are found.
-		string [] users = strMagicWord.Split('-');
+		string [] aSyllables = strMagicWord.Split('-');
 		mlMagicNumber = 0;
 		int iCheckSum = 0;
-		for(int i = 0 ; i < users.Length - 1 ; ++i)
+		for(int i = 0 ; i < aSyllables.Length - 1 ; ++i)
 		{
-			string strSyllab = users[i];
+			string strSyllab = aSyllables[i];
 			int iReadByte = System.Array.IndexOf(maMagicSyllabes, strSyllab);
 			if(iReadByte == -1)
 			{
@@ -1190,26 +1190,26 @@ public class MissionManager : Singleton<MissionManager>
 			iCheckSum ^= iReadByte;
 		}
 		
-		if(maMagicSyllabes[iCheckSum] != users[users.Length - 1])
+		if(maMagicSyllabes[iCheckSum] != aSyllables[aSyllables.Length - 1])
 		{
-			Debug.Log("Checksum syllabe doesn't match: Is " + users[users.Length - 1] + ", should be " + maMagicSyllabes[iCheckSum]);
+			Debug.Log("Checksum syllabe doesn't match: Is " + aSyllables[aSyllables.Length - 1] + ", should be " + maMagicSyllabes[iCheckSum]);
 			return false;
 		}
 		
 		Debug.Log("mlMagicNumber = " + mlMagicNumber);
 		if((mlMagicNumber & 3) < 2)
 		{
-			if(users.Length != 5)
+			if(aSyllables.Length != 5)
 			{
-				Debug.Log("Word should have five syllabes, has " + users.Length);
+				Debug.Log("Word should have five syllabes, has " + aSyllables.Length);
 				return false;
 			}
 		}
 		else
 		{
-			if(users.Length != 7)
+			if(aSyllables.Length != 7)
 			{
-				Debug.Log("Word should have seven syllabes, has " + users.Length);
+				Debug.Log("Word should have seven syllabes, has " + aSyllables.Length);
 				return false;
 			}
 		}
