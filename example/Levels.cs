@@ -84,7 +84,6 @@ public static class Levels
 		manager.mMagicIcon = Tex( "MagicIcon" );
 		manager.mBlack = Tex( "Black" );
 		manager.mSkin = new GUISkin();
-		manager.mLogos = Tex( "Logos", 1024, 160 );
 		GameObject renderPivot = Make( "RenderCameraPivot", manager.transform, new Vector3( 100f, 0f, 0f ) );
 		manager.mRenderCameraPivot = renderPivot;
 		manager.mRenderCamera = Make( "RenderCamera", renderPivot.transform, new Vector3( 100f, 0.3f, -1.5f ) ).AddComponent<Camera>();

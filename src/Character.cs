@@ -551,7 +551,7 @@ public class Character : MonoBehaviour
 					if ( texSmiley!=null ) {
 
 						Rect rPlacement = new Rect( vScreenPos.x - texSmiley.width*.5f, vScreenPos.y - texSmiley.height, texSmiley.width, texSmiley.height );
-						if ( rPlacement.Contains( new Vector2( Event.current.mousePosition.x, Event.current.mousePosition.y) ) ) {
+						if ( rPlacement.Contains( Event.current.mousePosition ) ) {
 							Target();
 						}
 						

@@ -17,8 +17,7 @@ public class Gravity
     {
         float maxDistance = 500.0f;
         Ray ray = new Ray(vInput + maxDistance * Vector3.up, -Vector3.up);
-        RaycastHit hit;
-        hit = new RaycastHit();
+        RaycastHit hit = new RaycastHit();
         int layerMask = 1 << LayerMask.NameToLayer("Terrain");
 
         // On a miss the input is returned unchanged and LastNormal keeps the normal of the

@@ -653,8 +653,7 @@ public class IngameInterface : Singleton<IngameInterface>
 
 	private bool DisplayAnswer( string strText )
 	{
-		bool pressed = GUILayout.Button( strText );
-		return pressed;
+		return GUILayout.Button( strText );
 	}
 	
 	/// <summary>

@@ -195,17 +195,13 @@ public class MissionManager : Singleton<MissionManager>
 		switch(mState)
 		{
 			case MissionManagerState.StartScreen:
-				int iRenderWidth = Mathf.Min(mLogos.width, Screen.width);
-				int iRenderHeight = Mathf.RoundToInt(((float)iRenderWidth / mLogos.width) * mLogos.height);
-
-				float fLogoY = Screen.height - mLogos.height;
 				break;
 			case MissionManagerState.TeacherPassword:
 				
 				float fLogoHeight = Screen.height/5;
 				if( GUI.Button( new Rect( 0, Screen.height/2 + fLogoHeight, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				
 				GUILayout.BeginArea(new Rect(0, Screen.height/2 + fLogoHeight, Screen.width, Screen.height/2 - fLogoHeight));
@@ -246,7 +242,7 @@ public class MissionManager : Singleton<MissionManager>
 			case MissionManagerState.TeacherChoiceScenario:
 				if( GUI.Button( new Rect( 0, Screen.height/2 + CENTER_TO_GUI_AREA, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				
 				int iMaxButtonCount = maPredefinedScenarioPrefabs.Length + 1;
@@ -324,7 +320,7 @@ public class MissionManager : Singleton<MissionManager>
 				GUILayout.EndArea();
 				if( GUI.Button( new Rect( 0, Screen.height/2 - 100, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				break;
 			case MissionManagerState.Credits:
@@ -339,13 +335,13 @@ public class MissionManager : Singleton<MissionManager>
 				
 				if( GUI.Button( new Rect( 0, Screen.height/2 - 100, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				break;
 			case MissionManagerState.ScreenNotYetImplemented:
 				if( GUI.Button( new Rect( 0, Screen.height/2 + CENTER_TO_GUI_AREA, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				
 				GUILayout.BeginArea(new Rect(0, Screen.height/2 + CENTER_TO_GUI_AREA, Screen.width, Screen.height/2 - CENTER_TO_GUI_AREA));
@@ -391,7 +387,7 @@ public class MissionManager : Singleton<MissionManager>
 				float fLogoHeight2 = Screen.height/5;
 				if( GUI.Button( new Rect( 0, Screen.height/2 + fLogoHeight2, 50, 200 ), string.Empty, mSkin.FindStyle("BackButton") ) )
 				{
-					State = MissionManagerState.StartScreen;;
+					State = MissionManagerState.StartScreen;
 				}
 				
 				GUILayout.BeginArea(new Rect(0, Screen.height/2 + fLogoHeight2, Screen.width, Screen.height/2 - CENTER_TO_GUI_AREA));
@@ -925,7 +921,7 @@ public class MissionManager : Singleton<MissionManager>
 		mInfoSheetModelClone.transform.rotation = mRenderCameraPivot.transform.rotation;
 		mInfoSheetModelClone.transform.localScale = mRenderCameraPivot.transform.localScale;
 		mInfoSheetModelClone.transform.parent = transform;
-		MoveToLayer(mInfoSheetModelClone.gameObject, LayerMask.NameToLayer("CharacterInInfoSheet"));
+		MoveToLayer(mInfoSheetModelClone, LayerMask.NameToLayer("CharacterInInfoSheet"));
 		
 		mRenderCamera.enabled = true;
 		
