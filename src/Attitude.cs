@@ -14,9 +14,9 @@ public class Attitude
 	public void IncrementMood()
 	{
 		int i = ((int)mMood) + 1;
-		if (i >= 5)
+		if (i > (int)Mood.Happy)
 		{
-			i = -1;
+			i = (int)Mood.Indifferent;
 		}
 		mMood = (Mood)i;
 	}
@@ -24,9 +24,9 @@ public class Attitude
 	public void DecrementMood()
 	{
 		int i = ((int)mMood) - 1;
-		if (i < -1)
+		if (i < (int)Mood.Indifferent)
 		{
-			i = 4;
+			i = (int)Mood.Happy;
 		}
 		mMood = (Mood)i;
 	}

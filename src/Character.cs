@@ -269,7 +269,7 @@ public class Character : MonoBehaviour
 			int iMood = (int)mAttitude.mMood;
 			if ( mDiscussion != null )
 				iMood = iMood + mDiscussion.MoodModifier;
-			mMood = (Mood)Mathf.Clamp( iMood, 0, 4 );
+			mMood = (Mood)Mathf.Clamp( iMood, (int)Mood.Angry, (int)Mood.Happy );
 			
 		}		
 
